@@ -1,0 +1,17 @@
+/*
+ * Scene behaviour whose Start and Update do nothing.
+ */
+using UnityEngine;
+
+public class PvPScene : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+		
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		
+	}
+}
