@@ -271,8 +271,8 @@ public class GobangNetwork: MonoBehaviour
 				// this game.
 				GameManager.gameStarted = false;
 				//所有窗口关闭
-				GameObject giveUpW1 = ui.transform.Find ("GiveUpWindows").gameObject;
-				giveUpW1.SetActive (false);
+				GameObject giveUpW2 = ui.transform.Find ("GiveUpWindows").gameObject;
+				giveUpW2.SetActive (false);
 				//显示弃权结果
 				GameObject resultW1 = ui.transform.Find ("ResultWindows").gameObject;
 				GameObject infoPanel = resultW1.transform.Find ("Result").gameObject;
