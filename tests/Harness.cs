@@ -1,0 +1,114 @@
+// Test harness: a host in this process, stepped in virtual time, the server stand-in on a free
+// port, and peers as second host processes fed on standard input.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class Player : IDisposable
+{
+    public Host host;
+    public string data = Directory.CreateTempSubdirectory("gobang").FullName;
+    public NanoServer.Server server;
+    public int port;
+
+    // a fresh data folder; with a nickname, already signed in
+    public Player(string nickname = null, bool withServer = false, string prefs = "")
+    {
+        Environment.SetEnvironmentVariable("GOBANG_DATA", data);
+        if (nickname != null)
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"nickname\":\"" + nickname + "\"" + prefs + "}");
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        Environment.SetEnvironmentVariable("NANOLINK_SERVER", "127.0.0.1:" + port);
+        if (withServer)
+        {
+            server = new NanoServer.Server(port);
+            server.start();
+        }
+        host = new Host();
+        run(0.1f);
+    }
+
+    public void cmd(string line) { host.command(line); run(0.05f); }
+
+    // virtual seconds of frames
+    public void run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 1 / 60f)
+            host.step(1 / 60f);
+    }
+
+    // frames until the condition holds, letting real time pass for the network
+    public void until(Func<bool> condition, float realSeconds = 15)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < realSeconds, "timed out waiting:\n" + host.show());
+            host.step(1 / 60f);
+            Thread.Sleep(2);
+        }
+    }
+
+    public GameObject find(string path) { return GameObject.Find("UI").transform.Find(path)?.gameObject; }
+    public bool shown(string path) { GameObject go = find(path); return go != null && go.activeInHierarchy; }
+    public string text(string path) { return find(path).GetComponentInChildren<Text>().text; }
+    public string log() { return File.ReadAllText(Path.Combine(data, "AppLogger.log")); }
+
+    public Peer peer(string nickname, string prefs = "") { return new Peer(nickname, port, prefs); }
+
+    public void Dispose()
+    {
+        if (Engine.running)
+            UnityEngine.Application.Quit();
+        server?.stop();
+    }
+}
+
+public class Peer : IDisposable
+{
+    public Process process;
+    public string data = Directory.CreateTempSubdirectory("gobang").FullName;
+
+    public Peer(string nickname, int port, string prefs)
+    {
+        File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"nickname\":\"" + nickname + "\"" + prefs + "}");
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+        };
+        start.Environment["GOBANG_DATA"] = data;
+        start.Environment["NANOLINK_SERVER"] = "127.0.0.1:" + port;
+        process = Process.Start(start);
+    }
+
+    public void cmd(string line) { process.StandardInput.WriteLine(line); }
+
+    // the host's show, up to the answer to an unknown marker command
+    public string show()
+    {
+        cmd("show");
+        cmd("end-of-show");
+        string all = "", line;
+        while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("end-of-show"))
+            all += line + "\n";
+        return all;
+    }
+
+    public void Dispose()
+    {
+        if (!process.HasExited)
+            process.Kill();
+    }
+}
