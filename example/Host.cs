@@ -77,8 +77,8 @@ public class Host
             Transform c0 = game.transform.Find("C0"), c1 = game.transform.Find("C1");
             float cellX = (c1.position.x - c0.position.x) / InputManager.sizeX, cellY = (c1.position.y - c0.position.y) / InputManager.sizeY;
             foreach (Transform stone in chess.transform.Find("Pieces"))
-                sb.Append(stone.gameObject.name.Replace("(Clone)", "") + " " + Math.Round((stone.position.x - c0.position.x) / cellX)
-                    + "," + Math.Round((stone.position.y - c0.position.y) / cellY) + "\n");
+                sb.Append(stone.gameObject.name.Replace("(Clone)", "") + " " + (int)Math.Round((stone.position.x - c0.position.x) / cellX)
+                    + "," + (int)Math.Round((stone.position.y - c0.position.y) / cellY) + "\n");
         }
         return sb.ToString();
     }

@@ -25,8 +25,8 @@ public class GobangNetwork: MonoBehaviour
 	/// </summary>
 	public static uint level = 1;
 	/// <summary>
-	/// Empty selects random matching, "9991" selects the connect call with an empty string, and any
-	/// other value is passed to connect as the code; OnDestroy branches the same way.
+	/// Empty selects random matching, "9991" (set by the LAN button) selects the connect call with an
+	/// empty string, and any other value is passed to connect as the code; OnDestroy branches the same way.
 	/// </summary>
 	public static string group = string.Empty;
 	private bool isMatching;
@@ -149,7 +149,11 @@ public class GobangNetwork: MonoBehaviour
 	//离开场景，断开网络连接
 	private void OnDestroy()
 	{
-		if (group == string.Empty) {
+		// The client still holds the mode of the match that ends; the static one may already be
+		// set for the next scene.
+		if (Nanolink.NanoClient.getInt ("mode") == 0) {
+			Obberel.AppLogger.onSubEnd ("PVP-Playback");
+		} else if (group == string.Empty) {
 			Obberel.AppLogger.onSubEnd ("PVP-Level-" + level);
 		} else if (group == "9991") {
 			Obberel.AppLogger.onSubEnd ("PVP-Lan");

@@ -149,7 +149,7 @@ public class UIManager : MonoBehaviour
 			case "lan":
 				{
 					GobangNetwork.mode = 2;
-					GobangNetwork.group = "lan";
+					GobangNetwork.group = "9991";
 					SceneManager.LoadScene("PVP");
 				}
 				break;

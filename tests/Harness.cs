@@ -60,6 +60,31 @@ public class Player : IDisposable
         }
     }
 
+    // both choose the same match and wait for the colours to be drawn
+    public void pair(Peer peer, params string[] commands)
+    {
+        foreach (string line in commands.Length > 0 ? commands : new[] { "onButtonClick level" })
+        {
+            peer.cmd(line);
+            cmd(line);
+        }
+        until(() => shown("OpeningHint") && text("OpeningHint") != "");
+    }
+
+    public bool myTurn { get { return GameManager.curTurn == GameManager.userColor; } }
+
+    // a stone by whoever's turn it is, sent after the 2 s undo window; the turn then passes
+    public void play(Peer peer, int x, int y)
+    {
+        bool mine = myTurn;
+        if (mine)
+            cmd("tap " + x + " " + y);
+        else
+            peer.cmd("tap " + x + " " + y);
+        run(2.1f);
+        until(() => myTurn != mine);
+    }
+
     public GameObject find(string path) { return GameObject.Find("UI").transform.Find(path)?.gameObject; }
     public bool shown(string path) { GameObject go = find(path); return go != null && go.activeInHierarchy; }
     public string text(string path) { return find(path).GetComponentInChildren<Text>().text; }
@@ -103,6 +128,16 @@ public class Peer : IDisposable
         string all = "", line;
         while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("end-of-show"))
             all += line + "\n";
+        return all;
+    }
+
+    // shows until the text is there
+    public string until(string text)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        string all;
+        while (!(all = show()).Contains(text))
+            Assert.True(clock.Elapsed.TotalSeconds < 10, "the peer never showed " + text + ":\n" + all);
         return all;
     }
 
