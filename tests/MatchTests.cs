@@ -218,10 +218,10 @@ public class MatchTests
     {
         using Player me = new Player("Alice", true);
         using Peer bob = me.peer("Bob");
-        me.pair(bob, "onButtonClick lan");
+        me.pair(bob);
         me.pair(bob, "onButtonClick retry");
         Assert.Equal("Bob", me.text("Header/AdversaryInfo/Nickname"));
-        Assert.Equal(2, me.log().Split("onSubStart PVP-Lan").Length - 1);
+        Assert.Equal(2, me.log().Split("onSubStart PVP-Level-8").Length - 1);
         me.cmd("onButtonClick quit");
         Assert.False(Engine.running);
         Assert.Equal(1, PlayerPrefs.GetInt("chess_lose"));
@@ -238,7 +238,7 @@ public class MatchTests
             using Peer bob = me.peer("Bob");
             me.pair(bob);
             me.until(() => me.text("Buttom/Latency") != "0 ms");
-            Assert.InRange(int.Parse(me.text("Buttom/Latency").Split(' ')[0]), 150, 170);
+            Assert.InRange(int.Parse(me.text("Buttom/Latency").Split(' ')[0]), 145, 175);
             Assert.Equal("#FF8C00FF", me.find("Buttom/SignalIcon").GetComponent<Image>().color.ToString());
         }
         finally

@@ -95,14 +95,16 @@ public class Server
     }
 
     // index -1: the free slot of a session with one client waiting, else slot 0 of a new session;
-    // index n (a rejoin): a session with slot n free and the other filled, else a new one
+    // index n (a rejoin): a session with slot n free and the other filled, else a new one; a
+    // waiting client whose link is already closed (a connect that replaced it) is passed over
     void join(Client c, string room, int n)
     {
         lock (gate)
         {
             if (c.session != null)
                 return;
-            Session s = sessions.Find(x => x.room == room && (x.slots[0] == null) != (x.slots[1] == null) && (n < 0 || x.slots[n] == null));
+            Session s = sessions.Find(x => x.room == room && (x.slots[0] == null) != (x.slots[1] == null) && (n < 0 || x.slots[n] == null)
+                && !Array.Exists(x.slots, w => w != null && w.tcp.Client.Poll(0, SelectMode.SelectRead) && w.tcp.Available == 0));
             if (s == null)
                 sessions.Add(s = new Session { room = room });
             c.slot = n >= 0 ? n : s.slots[0] == null ? 0 : 1;
