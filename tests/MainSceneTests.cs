@@ -59,6 +59,7 @@ public class MainSceneTests
             Assert.True(me.shown("Buttom/GameUpdateInfo"));
             Assert.Equal("Version 3 is out", me.text("Buttom/GameUpdateInfo"));
             Assert.Equal(19, InputManager.sizeX);
+            me.play(bob, 3, 3);
             File.WriteAllText(settings, "updateGame=0\nupdateInfo=Version 3 is out\n");
             bob.cmd("onButtonClick main");
             bob.cmd("wait 0.5");

@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         internal class Invoke { public MonoBehaviour owner; public string method; public float due, rate; }
 
-        public static List<GameObject> roots = new List<GameObject>();
+        internal static List<GameObject> roots = new List<GameObject>();
         public static bool running;
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<Invoke> invokes = new List<Invoke>();
@@ -61,7 +61,7 @@ namespace UnityEngine
             foreach (GameObject go in all())
                 if (!activeOnly || go.activeInHierarchy)
                     foreach (Component c in go.components.ToArray())
-                        if (c is MonoBehaviour && (!activeOnly || ((MonoBehaviour)c).enabled)) list.Add((MonoBehaviour)c);
+                        if (c is MonoBehaviour) list.Add((MonoBehaviour)c);
             return list;
         }
 
@@ -161,7 +161,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex;
-        public string name;
     }
 
     public static class SceneManager
@@ -169,7 +168,7 @@ namespace UnityEngine.SceneManagement
         // takes effect at the end of the frame
         public static void LoadScene(string sceneName) { Engine.pendingScene = Array.IndexOf(Engine.sceneNames, sceneName); }
         public static void LoadScene(int sceneBuildIndex) { Engine.pendingScene = sceneBuildIndex; }
-        public static Scene GetActiveScene() { return new Scene { buildIndex = Engine.activeScene, name = Engine.sceneNames[Engine.activeScene] }; }
+        public static Scene GetActiveScene() { return new Scene { buildIndex = Engine.activeScene }; }
     }
 }
 
