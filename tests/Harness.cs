@@ -116,6 +116,7 @@ public class Peer : IDisposable
         start.Environment["GOBANG_DATA"] = data;
         start.Environment["NANOLINK_SERVER"] = "127.0.0.1:" + port;
         process = Process.Start(start);
+        show();
     }
 
     public void cmd(string line) { process.StandardInput.WriteLine(line); }
