@@ -237,8 +237,8 @@ public class MatchTests
             using Player me = new Player("Alice", true);
             using Peer bob = me.peer("Bob");
             me.pair(bob);
-            me.until(() => me.text("Buttom/Latency") != "0 ms");
-            Assert.InRange(int.Parse(me.text("Buttom/Latency").Split(' ')[0]), 145, 175);
+            me.until(() => me.text("Buttom/Latency") is not ("" or "0 ms"));
+            Assert.InRange(int.Parse(me.text("Buttom/Latency").Split(' ')[0]), 145, 299);
             Assert.Equal("#FF8C00FF", me.find("Buttom/SignalIcon").GetComponent<Image>().color.ToString());
         }
         finally

@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace NanoServer;
 
@@ -85,7 +84,7 @@ public class Server
                 else if (f[0] == SEND)
                     relay(c, f[1], f[2..]);
                 else if (f[0] == PING && int.TryParse(Environment.GetEnvironmentVariable("NANOSERVER_DELAY_MS"), out int ms))
-                    Task.Delay(ms).ContinueWith(t => write(c, PONG, f[1], f[2..]));
+                    new Thread(() => { Thread.Sleep(ms); write(c, PONG, f[1], f[2..]); }).Start();
                 else if (f[0] == PING)
                     write(c, PONG, f[1], f[2..]);
             }
