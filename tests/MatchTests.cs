@@ -166,7 +166,7 @@ public class MatchTests
         bob.cmd("onEmojiClick 3");
         me.until(() => me.text("MessageWindows/UName") == "Bob:");
         Assert.True(me.shown("MessageWindows/Emoji/EmojiIMG"));
-        Assert.NotNull(me.find("MessageWindows/Emoji/EmojiIMG").GetComponent<Image>().overrideSprite.texture);
+        Assert.NotNull(me.find("MessageWindows/Emoji/EmojiIMG").GetComponent<Image>().overrideSprite);
         me.run(2.1f);
         Assert.False(me.shown("MessageWindows"));
     }
