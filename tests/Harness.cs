@@ -85,6 +85,17 @@ public class Player : IDisposable
         until(() => myTurn != mine);
     }
 
+    // the first to move makes five along y 0, the other plays four along y 5
+    public void playToFive(Peer peer)
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            play(peer, i, 0);
+            play(peer, i, 5);
+        }
+        play(peer, 4, 0);
+    }
+
     public GameObject find(string path) { return GameObject.Find("UI").transform.Find(path)?.gameObject; }
     public bool shown(string path) { GameObject go = find(path); return go != null && go.activeInHierarchy; }
     public string text(string path) { return find(path).GetComponentInChildren<Text>().text; }

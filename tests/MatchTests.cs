@@ -99,12 +99,7 @@ public class MatchTests
         using Peer bob = me.peer("Bob");
         me.pair(bob);
         bool meFirst = me.myTurn;
-        for (int i = 0; i < 4; i++)
-        {
-            me.play(bob, i, 0);
-            me.play(bob, i, 5);
-        }
-        me.play(bob, 4, 0);
+        me.playToFive(bob);
         string winner = meFirst ? "胜 利" : "败 北";
         me.until(() => me.shown("ResultWindows") && me.text("ResultWindows") == winner);
         Assert.Equal(meFirst ? "Win: 100%" : "Win: 0%", me.text("Buttom/SelfInfo/WinRate"));

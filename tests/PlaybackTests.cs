@@ -15,12 +15,7 @@ public class PlaybackTests
         using Peer bob = me.peer("Bob");
         me.pair(bob);
         float start = Time.realtimeSinceStartup;
-        for (int i = 0; i < 5; i++)
-        {
-            me.play(bob, i, 0);
-            if (i < 4)
-                me.play(bob, i, 5);
-        }
+        me.playToFive(bob);
         float took = Time.realtimeSinceStartup - start;
         me.run(2.5f);
         string[] played = stones(me);
