@@ -251,6 +251,9 @@ public class InputManager : MonoBehaviour
 		// 重新插入退步标记
 		Vector3 v = c0.transform.position + new Vector3(prevX * cellSizeX, prevY * cellSizeY, 0);
 		tmpObj = (GameObject)Instantiate(pieceHash["Sign"] as GameObject, v, Quaternion.identity);
+		// 标记大小与setPiece相同，随棋盘而定
+		float adjustSign = (GameManager.gameVersion == Config.gameVersion) ? Config.signScale_2 : Config.signScale_0;
+		tmpObj.transform.localScale = new Vector3(adjustSign, adjustSign, 1.0f);
 		tmpObj.transform.SetParent(pieces);
 		tmpObj.name = "Sign";
 	}
