@@ -48,15 +48,22 @@ public class Player : IDisposable
             host.step(1 / 60f);
     }
 
-    // frames until the condition holds, letting real time pass for the network
+    // frames until the condition holds, letting real time pass for the network; virtual time
+    // keeps pace with real time, so a slow peer or server doesn't run out a game timer
     public void until(Func<bool> condition, float realSeconds = 15)
     {
         Stopwatch clock = Stopwatch.StartNew();
+        float stepped = 0;
         while (!condition())
         {
             Assert.True(clock.Elapsed.TotalSeconds < realSeconds, "timed out waiting:\n" + host.show());
-            host.step(1 / 60f);
-            Thread.Sleep(2);
+            if (clock.Elapsed.TotalSeconds < stepped)
+                Thread.Sleep(2);
+            else
+            {
+                host.step(1 / 60f);
+                stepped += 1 / 60f;
+            }
         }
     }
 

@@ -1,6 +1,7 @@
 // Two players through the server stand-in: this process's host and a peer host process.
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -260,12 +261,15 @@ public class MatchTests
         using Peer bob = me.peer("Bob");
         me.pair(bob);
         me.run(1.1f);
+        Assert.True(SpinWait.SpinUntil(() => !bob.show().Contains("OpeningHint"), 10000));
         me.server.stop();
         me.until(() => me.shown("OpeningHint"));
         Assert.Equal("网络重连中...", me.text("OpeningHint"));
+        bob.until("网络重连中...");
         me.server = new NanoServer.Server(me.port);
         me.server.start();
         me.until(() => Nanolink.NanoClient.isConnected());
+        Assert.True(SpinWait.SpinUntil(() => !bob.show().Contains("网络重连中..."), 10000));
         me.run(0.5f);
         Assert.False(me.shown("OpeningHint"));
         me.play(bob, 4, 4);

@@ -28,7 +28,7 @@ public class PlaybackTests
         me.cmd("onButtonClick emojiBtn");
         me.cmd("onButtonClick giveUp");
         Assert.False(me.shown("EmojiWindows") || me.shown("GiveUpWindows"));
-        Assert.Equal("Bob", me.text("Header/AdversaryInfo/Nickname"));
+        me.until(() => me.text("Header/AdversaryInfo/Nickname") == "Bob");
         Assert.Equal(own, me.text("Buttom/SelfInfo/Nickname"));
         start = Time.realtimeSinceStartup;
         int seen = 0;
@@ -38,7 +38,7 @@ public class PlaybackTests
             Assert.InRange(now, seen, seen + 1);
             seen = now;
             return now == played.Length;
-        });
+        }, 60);
         Assert.InRange(Time.realtimeSinceStartup - start, took - 1, took + 1);
         Assert.Equal(played, stones(me));
         Assert.Equal(color, GameManager.userColor);
