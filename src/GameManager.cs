@@ -159,7 +159,7 @@ public class GameManager : MonoBehaviour
             // screen after two seconds.
             h.Add("name", "lose");
             h.Add("v", (byte)1);   //消息号
-            NanoClient.send(GameSerialize.toBytes(h), (byte)255);
+            NanoClient.send(GameSerialize.toBytes(h), 255);
 
             //显示我的胜利
             GameObject errorWindows = ui.transform.Find("ErrorWindows").gameObject;
@@ -484,7 +484,7 @@ public class GameManager : MonoBehaviour
         h.Add("name", "offensive");
         h.Add("v", (byte)x);   //消息号
         // The peer inverts this value in its offensive case, and this client applies x directly.
-        NanoClient.send(GameSerialize.toBytes(h), (byte)255);
+        NanoClient.send(GameSerialize.toBytes(h), 255);
         updateUserInfo(x);
     }
 

@@ -92,8 +92,8 @@ public class InputManager : MonoBehaviour
 			if (hit)
 			{
 				// 获得鼠标对于棋盘的坐标
-				indexX = (int)Math.Round((double)((hit.point.x - c0.transform.position.x) / cellSizeX), MidpointRounding.AwayFromZero);
-				indexY = (int)Math.Round((double)((hit.point.y - c0.transform.position.y) / cellSizeY), MidpointRounding.AwayFromZero);
+				indexX = (int)Math.Round((hit.point.x - c0.transform.position.x) / cellSizeX, MidpointRounding.AwayFromZero);
+				indexY = (int)Math.Round((hit.point.y - c0.transform.position.y) / cellSizeY, MidpointRounding.AwayFromZero);
 				// 检查边界与是否已经下过
 				if ((indexX >= 0 && indexX < sizeX) && (indexY >= 0 && indexY < sizeY) && (isSet[indexX, indexY] == false))
 				{
