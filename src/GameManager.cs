@@ -353,8 +353,7 @@ public class GameManager : MonoBehaviour
                 UpdateSelfWinRate();
 
                 // The defeat screen appears after a two-second delay.
-                IEnumerator iEnumerator = showLoseUI(2f);
-                StartCoroutine(iEnumerator);
+                StartCoroutine(showLoseUI(2f));
 
                 break;
 
@@ -464,8 +463,7 @@ public class GameManager : MonoBehaviour
         GameObject openingHintObj = ui.transform.Find("OpeningHint").gameObject;
         openingHintObj.GetComponentInChildren<Text>().text = hintStr;
         // The hint hides itself after one second.
-        IEnumerator imu = hideHintWait(1f);
-        StartCoroutine(imu);
+        StartCoroutine(hideHintWait(1f));
     }
 
     //随机配置黑白

@@ -356,9 +356,8 @@ public class GobangNetwork: MonoBehaviour
 		// Writes the recording only outside mode 0, so playing back a match never overwrites the
 		// file that load reads.
 		if (Nanolink.NanoClient.getInt ("mode") != 0) {
-			string dirPath = string.Empty;
+			string dirPath = Application.persistentDataPath;
 			string fileName = "archives_file.dat";
-			dirPath = Application.persistentDataPath;
 			Nanolink.NanoClient.save (dirPath + "/" + fileName);  
 		}
 	}
@@ -369,9 +368,8 @@ public class GobangNetwork: MonoBehaviour
 		// Only loads in mode 0; Start calls this right after init, using the same path as save.
 		if (Nanolink.NanoClient.getInt ("mode") != 0) 
 			return;
-		string dirPath = string.Empty;
+		string dirPath = Application.persistentDataPath;
 		string fileName = "archives_file.dat";
-		dirPath = Application.persistentDataPath;
 		Nanolink.NanoClient.load (dirPath + "/" + fileName);  
 	}
 
@@ -515,8 +513,7 @@ public class GobangNetwork: MonoBehaviour
 	{
 		// The hide coroutine is neither kept nor cancelled, so a showReconnectInfo within 0.4
 		// seconds of this call is still hidden when the wait ends.
-		IEnumerator wait = hideReconnectInfoWait(0.4f);
-		StartCoroutine (wait);
+		StartCoroutine (hideReconnectInfoWait(0.4f));
 	}
 
 	private IEnumerator hideReconnectInfoWait(float time)

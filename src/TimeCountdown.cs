@@ -96,8 +96,7 @@ public class TimeCountdown : MonoBehaviour {
                 Hashtable tb = new Hashtable();
                 tb.Add("name", "giveUp");
                 tb.Add("v", (byte)1);
-                byte[] data = GameSerialize.toBytes(tb);
-                Nanolink.NanoClient.send(data, 255);
+                Nanolink.NanoClient.send(GameSerialize.toBytes(tb), 255);
                 
                 GameManager.isOver = true;
                 GameManager.gameStarted = false;
