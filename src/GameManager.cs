@@ -277,12 +277,12 @@ public class GameManager : MonoBehaviour
                 }
 
                 //回合swith
-                GameObject UIMgr = GameObject.Find("UI");
+                GameObject uiObj = GameObject.Find("UI");
                 // Resets the round time and starts countdown with zero delay and a one-second
                 // interval.
-                TimeCountdown curTime = UIMgr.GetComponent<TimeCountdown>();
-                curTime.resetRoundTime();
-                curTime.startInvokeRepeating("countdown", 0, 1f);
+                TimeCountdown timeCountdown = uiObj.GetComponent<TimeCountdown>();
+                timeCountdown.resetRoundTime();
+                timeCountdown.startInvokeRepeating("countdown", 0, 1f);
 
                 break;
 
@@ -367,15 +367,15 @@ public class GameManager : MonoBehaviour
                 {
                     return;
                 }
-                GobangNetwork object1 = gameObj.GetComponent<GobangNetwork>();
+                GobangNetwork network = gameObj.GetComponent<GobangNetwork>();
 
                 if (fromIndex != NanoClient.getInt("client-index", -1))
                 {
-                    object1.updateMessageView(enemyNickname, "" + values["index"]);
+                    network.updateMessageView(enemyNickname, "" + values["index"]);
                 }
                 else
                 {
-                    object1.updateMessageView(nickname, "" + values["index"]);
+                    network.updateMessageView(nickname, "" + values["index"]);
                 }
 
                 break;

@@ -286,15 +286,15 @@ public class GobangNetwork: MonoBehaviour
 				//已下场数更新
 				PlayerPrefs.SetInt("chess_lose", PlayerPrefs.GetInt("chess_lose",0) + 1);  
 				//胜率计算
-				GameObject gameScript = GameObject.Find ("Game");
+				GameObject gameObj = GameObject.Find ("Game");
 				// A missing Game object or GameManager skips only the win-rate update; the loss
 				// has already been recorded by then.
-				if (gameScript == null) 
+				if (gameObj == null) 
 					return;
-				GameManager myScript = gameScript.GetComponent<GameManager> ();
-				if (myScript == null)
+				GameManager gameManager = gameObj.GetComponent<GameManager> ();
+				if (gameManager == null)
 					return;
-				myScript.UpdateSelfWinRate ();
+				gameManager.UpdateSelfWinRate ();
 				break;
 			case "load":
 				// The connection is dropped and the recording saved before mode becomes 0 and the

@@ -34,7 +34,7 @@ public class InputManager : MonoBehaviour
 	private int indexX, indexY;
 	private GameObject lastObj;
 
-	private System.Collections.IEnumerator coroutine;
+	private IEnumerator coroutine;
 	private int prevX = -1;
 	private int prevY = -1;
 
@@ -183,10 +183,10 @@ public class InputManager : MonoBehaviour
 		}
 
 		// 消除上一个标记
-		GameObject tmpObj = GameObject.Find("Sign");
-		if (tmpObj != null)
+		GameObject signObj = GameObject.Find("Sign");
+		if (signObj != null)
 		{
-			Destroy(tmpObj);
+			Destroy(signObj);
 		}
 
 		// 在事先设置的几个点位置之间插值
@@ -202,10 +202,10 @@ public class InputManager : MonoBehaviour
 		isSet[x, y] = true;
 
 		// 显示落子标记
-		tmpObj = (GameObject)Instantiate(pieceHash["Sign"] as GameObject, v, Quaternion.identity);
-		tmpObj.transform.localScale = new Vector3(adjustSign, adjustSign, 1.0f);
-		tmpObj.transform.SetParent(pieces);
-		tmpObj.name = "Sign";
+		signObj = (GameObject)Instantiate(pieceHash["Sign"] as GameObject, v, Quaternion.identity);
+		signObj.transform.localScale = new Vector3(adjustSign, adjustSign, 1.0f);
+		signObj.transform.SetParent(pieces);
+		signObj.name = "Sign";
 
 		if (GameManager.userColor != turn)
 		{
@@ -231,10 +231,10 @@ public class InputManager : MonoBehaviour
 		// 删除棋盘记录
 		isSet[indexX, indexY] = false;
 		// 消除前进记号
-		GameObject tmpObj = GameObject.Find("Sign");
-		if (tmpObj != null)
+		GameObject signObj = GameObject.Find("Sign");
+		if (signObj != null)
 		{
-			Destroy(tmpObj);
+			Destroy(signObj);
 		}
 		// 消除棋子
 		if (lastObj != null)
@@ -250,19 +250,19 @@ public class InputManager : MonoBehaviour
 
 		// 重新插入退步标记
 		Vector3 v = c0.transform.position + new Vector3(prevX * cellSizeX, prevY * cellSizeY, 0);
-		tmpObj = (GameObject)Instantiate(pieceHash["Sign"] as GameObject, v, Quaternion.identity);
+		signObj = (GameObject)Instantiate(pieceHash["Sign"] as GameObject, v, Quaternion.identity);
 		// 标记大小与setPiece相同，随棋盘而定
 		float adjustSign = (GameManager.gameVersion == Config.gameVersion) ? Config.signScale_2 : Config.signScale_0;
-		tmpObj.transform.localScale = new Vector3(adjustSign, adjustSign, 1.0f);
-		tmpObj.transform.SetParent(pieces);
-		tmpObj.name = "Sign";
+		signObj.transform.localScale = new Vector3(adjustSign, adjustSign, 1.0f);
+		signObj.transform.SetParent(pieces);
+		signObj.name = "Sign";
 	}
 
 	public void shiftTurn(string turn)
 	{
 		// 获取倒计时组件
-		GameObject gameObj = GameObject.Find("UI");
-		TimeCountdown timeCountdown = gameObj.GetComponent<TimeCountdown>();
+		GameObject uiObj = GameObject.Find("UI");
+		TimeCountdown timeCountdown = uiObj.GetComponent<TimeCountdown>();
 		// 重置倒计时回合时间
 		timeCountdown.resetRoundTime();
 		// 我方回合延时2秒开始倒计时

@@ -79,15 +79,15 @@ public class TimeCountdown : MonoBehaviour {
                 if (!GameManager.isOver)
                 {
                     //断开链接
-                    GameObject net = GameObject.Find("Game");
-                    if (net == null)
+                    GameObject gameObj = GameObject.Find("Game");
+                    if (gameObj == null)
                         return;
 
-                    GobangNetwork netobj = net.GetComponent<GobangNetwork>();
-                    if (netobj == null)
+                    GobangNetwork network = gameObj.GetComponent<GobangNetwork>();
+                    if (network == null)
                         return;
 
-                    netobj.onError("对手网络异常，超时断开");
+                    network.onError("对手网络异常，超时断开");
                 }
             }
             else
@@ -119,13 +119,13 @@ public class TimeCountdown : MonoBehaviour {
                 PlayerPrefs.SetInt("chess_lose", PlayerPrefs.GetInt("chess_lose", 0) + 1);
 
                 //更新本地玩家胜率
-                GameObject gameObject = GameObject.Find("Game");
-                if (gameObject == null)
+                GameObject gameObj = GameObject.Find("Game");
+                if (gameObj == null)
                 {
                     return;
                 }
 
-                GameManager manager = gameObject.GetComponent<GameManager>();
+                GameManager manager = gameObj.GetComponent<GameManager>();
                 if (manager == null)
                 {
                     return;
