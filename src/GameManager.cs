@@ -30,8 +30,8 @@ public class GameManager : MonoBehaviour
     /// uses them as its bounds. Being static, they keep the last layout across scene loads, and
     /// Awake allocates the board with that size.
     /// </summary>
-    public static int sizeX = 15;
-    public static int sizeY = 15;
+    public static int sizeX = Config.chessboardSize_2;
+    public static int sizeY = Config.chessboardSize_2;
 
     public static string nickname;     //我的昵称
     public static string enemyNickname;//对方昵称

@@ -7,8 +7,8 @@ using Obberel;
 public class InputManager : MonoBehaviour
 {
 	// 棋盘格子
-	public static int sizeX = 19;
-	public static int sizeY = 19;
+	public static int sizeX = Config.chessboardSize_0;
+	public static int sizeY = Config.chessboardSize_0;
 
 	// 棋盘定位点，用于计算格子大小与落子位置
 	public Transform c0;
@@ -167,8 +167,8 @@ public class InputManager : MonoBehaviour
 			return;
 
 		// 根据棋盘尺寸设置棋子大小
-		float adjust = 3f;
-		float adjustSign = 1.2f;
+		float adjust = Config.pieceScale_2;
+		float adjustSign = Config.signScale_2;
 
 		// 如果棋盘改变就设置棋子缩放比例
 		if (GameManager.gameVersion == Config.gameVersion)
