@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -10,7 +9,6 @@ public class UIManager : MonoBehaviour
 {
 	private GameObject ui;
 	private int cipherLen;
-	static Dictionary<string, int> m;
 
 	// 读玩家昵称
 	void Start()
