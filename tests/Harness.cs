@@ -67,7 +67,7 @@ public class Player : IDisposable
         }
     }
 
-    // both choose the same match and wait for the colours to be drawn
+    // both choose the same match and wait for the colours to be drawn on both sides
     public void pair(Peer peer, params string[] commands)
     {
         foreach (string line in commands.Length > 0 ? commands : new[] { "onButtonClick level" })
@@ -76,11 +76,13 @@ public class Player : IDisposable
             cmd(line);
         }
         until(() => shown("OpeningHint") && text("OpeningHint") != "");
+        peer.until("AdversaryInfo/Nickname: " + text("Buttom/SelfInfo/Nickname") + "\n");
     }
 
     public bool myTurn { get { return GameManager.curTurn == GameManager.userColor; } }
 
-    // a stone by whoever's turn it is, sent after the 2 s undo window; the turn then passes
+    // a stone by whoever's turn it is, sent after the 2 s undo window; the turn then passes,
+    // on the peer's side too before the next stone
     public void play(Peer peer, int x, int y)
     {
         bool mine = myTurn;
@@ -90,6 +92,8 @@ public class Player : IDisposable
             peer.cmd("tap " + x + " " + y);
         run(2.1f);
         until(() => myTurn != mine);
+        if (mine)
+            peer.until(" " + x + "," + y + "\n");
     }
 
     // the first to move makes five along y 0, the other plays four along y 5
