@@ -273,6 +273,5 @@ public class MatchTests
         me.run(0.5f);
         Assert.False(me.shown("OpeningHint"));
         me.play(bob, 4, 4);
-        bob.until(" 4,4");
     }
 }
